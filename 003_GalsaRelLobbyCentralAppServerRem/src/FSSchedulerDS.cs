@@ -1,0 +1,15 @@
+using System;
+
+namespace GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct
+{
+    /// <summary>
+    /// Holds no data at present. It serializes as an empty object.
+    /// </summary>
+    [Serializable]
+    public class FSSchedulerDS
+    {
+        public FSSchedulerDS()
+        {
+        }
+    }
+}
