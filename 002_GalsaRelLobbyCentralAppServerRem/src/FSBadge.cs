@@ -35,7 +35,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 LookupTable lut = new LookupTable();
                 lut.PrimaryConnect = PrimaryConnect;
-                DataView view = lut.GetItems(LUTTableID.VISITING_BADGES).Tables[0].DefaultView;
+                DataView view = lut.GetItems(LUTTableID.GuestBadge).Tables[0].DefaultView;
                 view.Sort = "itemName";
                 JavaScriptSerializer ser = new JavaScriptSerializer();
                 List<GuestBadge> names = new List<GuestBadge>();
@@ -103,7 +103,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 JavaScriptSerializer ser = new JavaScriptSerializer();
                 LookupTableModel lutModel = new LookupTableModel();
                 lutModel.LutItemID = badge.BadgeID;
-                lutModel.LutTableID = (int)LUTTableID.VISITING_BADGES;
+                lutModel.LutTableID = (int)LUTTableID.GuestBadge;
                 lutModel.ItemName = badge.Number;
                 lutModel.ItemStatus = 1;
                 lutModel.ItemValue = "";

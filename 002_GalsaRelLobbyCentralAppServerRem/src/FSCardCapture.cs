@@ -103,7 +103,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 LookupTable lut = new LookupTable();
                 lut.PrimaryConnect = PrimaryConnect;
-                DataView view = lut.GetItems(LUTTableID.CARD_CAPTURE_PROFILES).Tables[0].DefaultView;
+                DataView view = lut.GetItems(LUTTableID.CardCaptureProfile).Tables[0].DefaultView;
                 view.Sort = "itemName";
                 JavaScriptSerializer ser = new JavaScriptSerializer();
                 List<CardProfile> names = new List<CardProfile>();
@@ -156,7 +156,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 lutModel.ItemStatus = 1;
                 lutModel.ExtDesc = ser.Serialize(profile);
                 lutModel.ItemValue = "";
-                lutModel.LutTableID = (int)LUTTableID.CARD_CAPTURE_PROFILES;
+                lutModel.LutTableID = (int)LUTTableID.CardCaptureProfile;
                 bool success = lut.WriteLUTItem(lutModel, out retVal);
 
                 return retVal;

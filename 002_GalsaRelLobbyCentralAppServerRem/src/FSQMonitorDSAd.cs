@@ -11,13 +11,13 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting {
 
         private static readonly string GET_ADS = String.Format("SELECT A.lutID, A.extDesc, A.itemValue, A.itemTypeID, ISNULL(ASET.itemName, 'Unassigned') as adSetName " +
             "FROM tblLUT AS A LEFT JOIN tblLut AS ASET " +
-            "ON ASET.lutID=A.itemTypeID WHERE A.tableID={0} AND (A.itemTypeID=@itemTypeID OR @itemTypeID=-1)", (int)LUTTableID.QMonitorDSAd);
+            "ON ASET.lutID=A.itemTypeID WHERE A.tableID={0} AND (A.itemTypeID=@itemTypeID OR @itemTypeID=-1)", (int)LUTTableID.AdMetaData);
         public DataView GetAdSets() {
             try {
                 DataView theSet = null;
                 LookupTable lookup = new LookupTable();
                 lookup.PrimaryConnect = PrimaryConnect;
-                theSet = lookup.GetItems(LUTTableID.QMonitorDSAdSet).Tables[0].DefaultView;
+                theSet = lookup.GetItems(LUTTableID.AdSets).Tables[0].DefaultView;
                 return theSet;
             }
             catch (Exception e) {
@@ -42,7 +42,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting {
                 theSet.ItemStatus = 1;
                 theSet.ExtDesc = "";
                 theSet.ItemValue = "";
-                theSet.LutTableID = (int)LUTTableID.QMonitorDSAdSet;
+                theSet.LutTableID = (int)LUTTableID.AdSets;
 
                 bool result = lookup.WriteLUTItem(theSet, out outID);
 
@@ -120,7 +120,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting {
                 theSet.ExtDesc = filename;
                 theSet.ItemValue = desc;
                 theSet.ItemTypeID = setID;
-                theSet.LutTableID = (int)LUTTableID.QMonitorDSAd;
+                theSet.LutTableID = (int)LUTTableID.AdMetaData;
 
                 bool result = lookup.WriteLUTItem(theSet, out outID);
 

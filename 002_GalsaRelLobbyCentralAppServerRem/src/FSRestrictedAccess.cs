@@ -52,7 +52,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting {
 
                 LookupTable lookup = new LookupTable();
                 lookup.PrimaryConnect = PrimaryConnect;
-                DataView theView = lookup.GetItems(LUTTableID.RestrictionAccessTable).Tables[0].DefaultView;
+                DataView theView = lookup.GetItems(LUTTableID.RestrictedAccess).Tables[0].DefaultView;
 
                 return PopulateList(theView);
             }
@@ -140,7 +140,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting {
                 }
                 else {
                     rec = new LookupTableModel();
-                    rec.LutTableID = (int)LUTTableID.RestrictionAccessTable;
+                    rec.LutTableID = (int)LUTTableID.RestrictedAccess;
                     rec.ItemName = "restrictedAccessRec";
                     rec.ItemValue = "";
                     rec.ItemStatus = 1;

@@ -66,7 +66,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting {
                 List<RuleDS> returnList = new List<RuleDS>();
                 LookupTable lookup = new LookupTable();
                 lookup.PrimaryConnect = PrimaryConnect;
-                DataView theView = lookup.GetItems(LUTTableID.RoutingRule).Tables[0].DefaultView;
+                DataView theView = lookup.GetItems(LUTTableID.RoutingRules).Tables[0].DefaultView;
                 System.Web.Script.Serialization.JavaScriptSerializer jsonSeriailzer = new System.Web.Script.Serialization.JavaScriptSerializer();
                 foreach(DataRowView dr in theView) {
                     string extDesc = dr["extDesc"].ToString();
@@ -101,7 +101,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting {
                 }
                 if(rule == null) {                    
                     rule = new LookupTableModel();
-                    rule.LutTableID = (int)LUTTableID.RoutingRule;
+                    rule.LutTableID = (int)LUTTableID.RoutingRules;
                     rule.ItemName = "Rule";
                     rule.ItemStatus = 1;
                     rule.ItemValue = "";

@@ -46,7 +46,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         }
         /// <summary>
         /// Returns every stored task whose itemTypeID matches the requested type, or an empty list
-        /// when none match. Each row's extData JSON becomes a TaskDSExt.
+        /// when none match. Each row's extDesc JSON becomes a TaskDSExt.
         /// </summary>
         public List<TaskDSExt> GetTasksForType(LobbyCentralTask task)
         {
@@ -65,7 +65,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     if (t == task)
                     {
                         // setup the data set
-                        string extendedData = GetDataRowViewForType<string>(row, "extData");
+                        string extendedData = GetDataRowViewForType<string>(row, "extDesc");
                         TaskDSExt taskDS = serializer.Deserialize<TaskDSExt>(extendedData);
                         // LutID is set after deserializing because it comes from the row key. Any
                         // LutID value inside the JSON is overwritten, which lets callers rewrite

@@ -1,7 +1,5 @@
 using GalsaRel.DatabaseManager;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.Common;
-using GalsaRel.LobbyCentral.Common.Enums;
 using log4net;
 using System;
 using System.Data;
@@ -179,30 +177,30 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 string sql = "";
                 switch (tableID)
                 {
-                    case LUTTableID.ACCOUNT_TYPES:
+                    case LUTTableID.AccountTypeCode:
                         sql = "SELECT COUNT(accountID) as totalUse from tblAccount WHERE accountType=@itemID";
                         break;
-                    case LUTTableID.CROSSSELLES:
+                    case LUTTableID.CrossSell:
                         // Cross-sell items are counted across two tables and the two counts are
                         // added together.
                         sql = "SELECT ( (SELECT COUNT(sellID) from tblCrossSell_Request WHERE itemID=@itemID) + (SELECT COUNT(customerID) from tblCustomer_Product WHERE itemID=@itemID) ) AS totalUse";
                         break;
-                    case LUTTableID.MOBILE_PROVIDERS:
+                    case LUTTableID.MobileProviders:
                         sql = "SELECT COUNT(customerID) as totalUse FROM tblCustomer WHERE mobileProviderID=@itemID";
                         break;
-                    case LUTTableID.SERVICE_CATEGORIES:
+                    case LUTTableID.ServiceCategory:
                         sql = "SELECT COUNT(serviceID) as totalUse FROM tblService WHERE categoryID=@itemID";
                         break;
-                    case LUTTableID.SPECIAL_REQUESTS:
+                    case LUTTableID.SpecialNeeds:
                         // specialReq holds a comma-separated list of IDs, so the four patterns
                         // cover middle, first, last and sole positions. For example, with ID 5 the
                         // value "3,5,9" matches the first pattern, and "5" matches the equality
                         // test.
                         sql = "SELECT COUNT(*) as totalUse FROM tblRequest WHERE specialReq LIKE '%,' + @itemID + ',%' OR specialReq LIKE @itemID + ',%' OR specialReq LIKE '%,' + @itemID or specialReq = @itemID";
                         break;
-                    case LUTTableID.STATUSES:
+                    case LUTTableID.UnavailableReasonCodes:
                         return 0;
-                    case LUTTableID.USER_FIELDS:
+                    case LUTTableID.RequiredRequestFields:
                         return 0;
                 }
                 // The ID goes in as a string so that the string concatenation in the LIKE patterns

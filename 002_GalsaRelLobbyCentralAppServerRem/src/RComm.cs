@@ -67,7 +67,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.ObjectDoesntExist, "RComm.SendUserMessage:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RComm.SendUserMessage:  " + ex.Message, ex);
             }
         }
 
@@ -102,7 +102,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.ObjectDoesntExist, "RComm.SendTextMessage:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RComm.SendTextMessage:  " + ex.Message, ex);
             }
         }
 
@@ -140,7 +140,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.ObjectDoesntExist, "RComm.SendQueueUpdateMessage:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RComm.SendQueueUpdateMessage:  " + ex.Message, ex);
             }
         }
 
@@ -177,7 +177,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.ObjectDoesntExist, "RComm.SendQueueUpdateMessage2:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RComm.SendQueueUpdateMessage2:  " + ex.Message, ex);
             }
         }
 
@@ -215,7 +215,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.ObjectDoesntExist, "RComm.SendAppointmentCheckIn:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RComm.SendAppointmentCheckIn:  " + ex.Message, ex);
             }
         }
 
@@ -251,7 +251,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.ObjectDoesntExist, "RComm.SendUserStatusUpdate:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RComm.SendUserStatusUpdate:  " + ex.Message, ex);
             }
         }
 
@@ -287,7 +287,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.ObjectDoesntExist, "RComm.SendMonitorUpdate:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RComm.SendMonitorUpdate:  " + ex.Message, ex);
             }
         }
 

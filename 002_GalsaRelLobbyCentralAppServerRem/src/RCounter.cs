@@ -2,10 +2,8 @@ using System;
 using System.Reflection;
 using System.Data;
 using System.Data.SqlClient;
-using DB = GalsaRel.DatabaseManager.DataStore;
 using GalsaRel.DatabaseManager;
 
-using NIP;
 using log4net;
 using DS = GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 

@@ -6,10 +6,7 @@ using System.Data;
 using System.Collections.Generic;
 
 using GalsaRel.DatabaseManager;
-using GalsaRel.DatabaseManager.SQL;
-using GalsaRel.LobbyCentral.License;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.Common;
 using System.Web;
 using System.Web.Script.Serialization;
 using System.Linq;
@@ -632,9 +629,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 DataRow custRow = GetSingleRow(parms, sqlStatement);
                 if (custRow != null)
                 {
-                    // When the row was found by email or scan code, this copies the ID that was
-                    // passed in (0), not the row's customerID, so callers get CustomerID 0 back.
-                    custDS.CustomerID = customerID;
+                    custDS.CustomerID = Convert.ToInt32(custRow["customerID"]);
                     custDS.FirstName = custRow["firstName"].ToString();
                     custDS.LastName = custRow["lastName"].ToString();
                     // Convert.ToDateTime and Convert.ToInt32 throw on a DBNull DOB, companyID or
@@ -784,7 +779,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         /// </summary>
         public Int32 WriteCustomer(CustomerDS customer)
         {
-            return WriteCustomer(customer, CustomerStatus.Current);
+            return WriteCustomer(customer, CustomerStatus.Active);
         }
         public Int32 WriteCustomer(CustomerDS customer, CustomerStatus status)
         {

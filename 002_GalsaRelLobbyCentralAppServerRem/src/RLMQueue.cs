@@ -28,7 +28,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 objDS.QueueName = queueName;
                 // The copy starts active with a max wait time of 0. Type, hidden flag and metadata
                 // are not taken from the source queue but keep the defaults of a new LMQueueDS.
-                objDS.QueueStatus = GeneralStatusType.ACTIVE;
+                objDS.QueueStatus = GeneralStatusType.Active;
                 objDS.MaxWaitTime = 0;
                 newQueueID = WriteQueue(objDS);
 
@@ -327,9 +327,9 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         /// </summary>
         public DataTable GetQueues()
         {
-            // Passing -1 together with GeneralStatusType.ALL chooses the unfiltered branch of the
+            // Passing -1 together with GeneralStatusType.All chooses the unfiltered branch of the
             // overload below.
-            return GetQueues(-1, GeneralStatusType.ALL);
+            return GetQueues(-1, GeneralStatusType.All);
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using GalsaRel.DatabaseManager;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.Common;
-using GalsaRel.LobbyCentral.Common.Enums;
 using log4net;
 using System;
 using System.Runtime.Remoting;

@@ -1,7 +1,5 @@
 using GalsaRel.DatabaseManager;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.Common;
-using GalsaRel.LobbyCentral.Common.Enums;
 using log4net;
 using System;
 using System.Data;
@@ -42,7 +40,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (Exception x)
             {
-                ThrowException(GeneralExceptionType.NotDefined, "RMessage:  " + x.Message, x);
+                ThrowException(GeneralExceptionType.Exception, "RMessage:  " + x.Message, x);
             }
 
             return messageID;
@@ -76,11 +74,11 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (System.Data.SqlClient.SqlException x)
             {
-                ThrowException(GeneralExceptionType.SqlServer, "RMessage.GetMessage:  " + x.Message, x);
+                ThrowException(GeneralExceptionType.SQLException, "RMessage.GetMessage:  " + x.Message, x);
             }
             catch (Exception x)
             {
-                ThrowException(GeneralExceptionType.NotDefined, "RMessage.GetMessage:  " + x.Message, x);
+                ThrowException(GeneralExceptionType.Exception, "RMessage.GetMessage:  " + x.Message, x);
             }
 
             return messageDS;
@@ -109,11 +107,11 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (System.Data.SqlClient.SqlException x)
             {
-                ThrowException(GeneralExceptionType.SqlServer, "RMessage.GetMessages:  " + x.Message, x);
+                ThrowException(GeneralExceptionType.SQLException, "RMessage.GetMessages:  " + x.Message, x);
             }
             catch (Exception x)
             {
-                ThrowException(GeneralExceptionType.NotDefined, "RMessage.GetMessages:  " + x.Message, x);
+                ThrowException(GeneralExceptionType.Exception, "RMessage.GetMessages:  " + x.Message, x);
             }
 
             return dt;
@@ -136,11 +134,11 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (System.Data.SqlClient.SqlException x)
             {
-                ThrowException(GeneralExceptionType.SqlServer, "RMessage.GetMessages:  " + x.Message, x);
+                ThrowException(GeneralExceptionType.SQLException, "RMessage.GetMessages:  " + x.Message, x);
             }
             catch (Exception x)
             {
-                ThrowException(GeneralExceptionType.NotDefined, "RMessage.GetMessages:  " + x.Message, x);
+                ThrowException(GeneralExceptionType.Exception, "RMessage.GetMessages:  " + x.Message, x);
             }
 
             return dt;
@@ -160,11 +158,11 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (System.Data.SqlClient.SqlException x)
             {
-                ThrowException(GeneralExceptionType.SqlServer, "RMessage.GetMessageLog:  " + x.Message, x);
+                ThrowException(GeneralExceptionType.SQLException, "RMessage.GetMessageLog:  " + x.Message, x);
             }
             catch (Exception x)
             {
-                ThrowException(GeneralExceptionType.NotDefined, "RMessage.GetMessageLog:  " + x.Message, x);
+                ThrowException(GeneralExceptionType.Exception, "RMessage.GetMessageLog:  " + x.Message, x);
             }
 
             return dt;

@@ -47,11 +47,11 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 // SqlException is caught before Exception, so database failures are reported as
                 // DBException and not as UnhandledException.
-                ThrowException(GeneralExceptionType.DBException, "RReminder.GetReminder:  " + sqlEx.Message, sqlEx);
+                ThrowException(GeneralExceptionType.SQLException, "RReminder.GetReminder:  " + sqlEx.Message, sqlEx);
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.UnhandledException, "RReminder.GetReminder:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RReminder.GetReminder:  " + ex.Message, ex);
             }
             return reminderDS;
         }
@@ -101,11 +101,11 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (SqlException sqlEx)
             {
-                ThrowException(GeneralExceptionType.DBException, "RReminder.GetReminders:  " + sqlEx.Message, sqlEx);
+                ThrowException(GeneralExceptionType.SQLException, "RReminder.GetReminders:  " + sqlEx.Message, sqlEx);
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.UnhandledException, "RReminder.GetReminders:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RReminder.GetReminders:  " + ex.Message, ex);
             }
             return dataTable;
         }
@@ -155,11 +155,11 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (SqlException sqlEx)
             {
-                ThrowException(GeneralExceptionType.DBException, "RReminder.WriteReminder:  " + sqlEx.Message, sqlEx);
+                ThrowException(GeneralExceptionType.SQLException, "RReminder.WriteReminder:  " + sqlEx.Message, sqlEx);
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.UnhandledException, "RReminder.WriteReminder:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RReminder.WriteReminder:  " + ex.Message, ex);
             }
             return result;
         }
@@ -187,11 +187,11 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
             catch (SqlException sqlEx)
             {
-                ThrowException(GeneralExceptionType.DBException, "RReminder.DeleteReminder:  " + sqlEx.Message, sqlEx);
+                ThrowException(GeneralExceptionType.SQLException, "RReminder.DeleteReminder:  " + sqlEx.Message, sqlEx);
             }
             catch (Exception ex)
             {
-                ThrowException(GeneralExceptionType.UnhandledException, "RReminder.DeleteReminder:  " + ex.Message, ex);
+                ThrowException(GeneralExceptionType.Exception, "RReminder.DeleteReminder:  " + ex.Message, ex);
             }
             return result;
         }

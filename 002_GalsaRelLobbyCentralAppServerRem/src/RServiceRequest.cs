@@ -8,7 +8,6 @@ using System.Text;
 using GalsaRel.DatabaseManager;
 
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.Common;
 
 namespace GalsaRel.LobbyCentral.AppServer.Remoting
 {
@@ -21,7 +20,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 		private readonly string SELECT_ALL_APPT = "SELECT ISNULL(CO.counterName,'') AS counterName, R.requestID, R.scheduledDate, R.dateCreated, R.timeIn, R.requestedUserID, RS.serviceID, RS.serviceDescOvrd, Q.locationID, S.serviceName, C.firstName, C.lastName, C.middleName, (C.firstname + ' ' + C.lastName) AS customerName, (U.firstName + ' ' + U.lastName) as requestedUser, l.locationName FROM tblRequest AS R LEFT JOIN tblRequest_Service AS RS ON (RS.requestID=R.requestID AND RS.ordinal=0) LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID LEFT JOIN tblQueue AS Q ON Q.queueID = R.queueID LEFT JOIN tblUser AS U ON U.userID=R.requestedUserID LEFT JOIN tblLocation AS L ON L.locationID=Q.locationID LEFT JOIN tblCounter AS CO ON CO.counterID=R.counterID WHERE R.status = @statusID AND R.scheduledDate >= @startDate AND R.scheduledDate < DATEADD(d,1,@endDate) ";
 		private readonly string SELECT_ALL_BY_USER = "SELECT ISNULL(CO.counterName,'') AS counterName, R.specialReq, R.queueID, R.requestID, R.dateCreated, R.timeIn, R.requestedUserID, RS.serviceID, RS.serviceDescOvrd, (SELECT TOP 1 timeSeen FROM tblRequestTicket WHERE requestID=R.requestID AND ticketAction <> 5 ORDER BY timeSeen DESC) as timeSeen, (SELECT TOP 1 (U.firstName + ' ' + U.lastName) FROM tblUser AS U LEFT JOIN tblRequestTicket AS RT ON RT.requestID = R.requestID  AND ticketAction <> 5 WHERE U.userID = RT.userID ORDER BY RT.timeSeen DESC) AS serviceRep, S.serviceName, ISNULL(S.priority,0) AS priority, (C.firstname + ' ' + C.lastName) AS customerName FROM tblRequest AS R LEFT JOIN tblRequest_Service AS RS ON (RS.requestID=R.requestID AND RS.ordinal=0) LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID LEFT JOIN tblQueue AS Q ON Q.queueID=R.queueID  LEFT JOIN tblCounter AS CO ON CO.counterID=R.counterID WHERE R.queueID IN (Select queueID FROM tblUserQueue WHERE userID=@userID) AND R.status = @statusID AND R.timeIn >= @startDate AND R.timeIn < DATEADD(d,1,@endDate) AND Q.locationID = @locationID  ";
 		private readonly string SELECT_ALL = string.Format("SELECT R.specialReq, R.queueID, R.note, R.requestID, R.status, R.dateCreated, R.timeIn, R.requestedUserID, RS.serviceID, RS.serviceDescOvrd, (SELECT TOP 1 timeSeen FROM tblRequestTicket WHERE requestID=R.requestID AND ticketAction <> 5 ORDER BY timeSeen DESC) as timeSeen, (SELECT TOP 1 timeOut FROM tblRequestTicket WHERE requestID=R.requestID AND ticketAction <> 5 ORDER BY timeSeen DESC) as timeOut, (SELECT TOP 1 (U.firstName + ' ' + U.lastName) FROM tblUser AS U LEFT JOIN tblRequestTicket AS RT ON RT.requestID = R.requestID  AND ticketAction <> 5 WHERE U.userID = RT.userID ORDER BY RT.timeSeen DESC) AS serviceRep, " +
-															   " S.serviceName, ISNULL(S.priority,0) AS priority,C.firstName, C.lastName, C.middleName, (C.firstname + ' ' + C.lastName) AS customerName, CO.companyName FROM tblRequest AS R LEFT JOIN tblRequest_Service AS RS ON (RS.requestID=R.requestID AND RS.ordinal=0) LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID LEFT JOIN tblCompany AS CO ON CO.companyID = C.companyID WHERE (R.queueID = @queueID OR @queueID=0) and (R.status = @statusID OR @statusID = {0}) AND  R.timeIn >= @startDate AND R.timeIn < DATEADD(d,1,@endDate) ORDER BY R.timeIn ",(int)RequestStatusType.Helping);
+															   " S.serviceName, ISNULL(S.priority,0) AS priority,C.firstName, C.lastName, C.middleName, (C.firstname + ' ' + C.lastName) AS customerName, CO.companyName FROM tblRequest AS R LEFT JOIN tblRequest_Service AS RS ON (RS.requestID=R.requestID AND RS.ordinal=0) LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID LEFT JOIN tblCompany AS CO ON CO.companyID = C.companyID WHERE (R.queueID = @queueID OR @queueID=0) and (R.status = @statusID OR @statusID = {0}) AND  R.timeIn >= @startDate AND R.timeIn < DATEADD(d,1,@endDate) ORDER BY R.timeIn ",(int)RequestStatusType.All);
 
 		/// <summary>
 		/// Only statuses 8 and 9 are returned. The range is on dateCreated rather than timeIn.
@@ -515,7 +514,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 				{
 					// Helping is treated as "no status filter", so it maps to -1 like a null
 					// status.
-					if(statusID.ToString() != RequestStatusType.Helping.ToString())
+					if(statusID.ToString() != RequestStatusType.All.ToString())
 						intstatusID = Convert.ToInt32(statusID);
 				}
 
@@ -566,7 +565,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 if (statusID.HasValue)
                 {
                     // As in GetActiveRequestsV2, Helping counts every status.
-                    if (statusID.ToString() != RequestStatusType.Helping.ToString())
+                    if (statusID.ToString() != RequestStatusType.All.ToString())
                         istatus = Convert.ToInt32(statusID);
                 }
 
@@ -823,7 +822,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         public int WriteRequest(ServiceRequestDS sr)
         {
             // Writes with the View queue type, so the active queue is kept in step.
-            return WriteRequest(sr, QueueType.View);
+            return WriteRequest(sr, QueueType.Lobby);
         }
 
 		/// <summary>
@@ -834,7 +833,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 		/// <returns>request ID for the write</returns>
 		public int WriteRequest(ServiceRequestDS sr, QueueType queueType)
 		{
-			return WriteRequest(sr,QueueType.View,false);
+			return WriteRequest(sr,QueueType.Lobby,false);
 		}
 		/// <summary>
 		/// Writes the request, if this is an acutal appoinement then we should not update the active Q
@@ -846,7 +845,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 		public int WriteRequest(ServiceRequestDS sr, QueueType queueType, bool isAppointment)
 		{
 			// The request's own TimeIn becomes the active-queue dateIn.
-			return WriteRequest(sr,QueueType.View,isAppointment,false,sr.TimeIn); 
+			return WriteRequest(sr,QueueType.Lobby,isAppointment,false,sr.TimeIn); 
 		}
 
 		/// <summary>
@@ -931,7 +930,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 				object objID = WriteSingleRow(parms,sql,out rowsAffected);
 				if(rowsAffected > 0)
 				{
-					if(queueType == QueueType.View)
+					if(queueType == QueueType.Lobby)
 					{
 						if(sr.RequestID == 0)//assume an insert
 						{
@@ -951,7 +950,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 								// Appointment and Virtual requests are not placed in the active
 								// queue when they are created. They only enter it on a later
 								// update.
-								if(sr.Status != RequestStatusType.Appointment && sr.Status != RequestStatusType.Virtual)
+								if(sr.Status != RequestStatusType.Appointment && sr.Status != RequestStatusType.Pending_Call)
 								{
 									//get the queue's location ID
 									sql = "SELECT L.locationID from tblLocation AS L LEFT JOIN tblQueue AS Q ON Q.locationID=L.locationID WHERE Q.queueID=@queueID";
@@ -992,9 +991,9 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 							{
 								// Requests in these states must have exactly one active-queue row.
 								// It is created if missing and refreshed otherwise.
-								case RequestStatusType.Waiting:
-								case RequestStatusType.InProcess:
-								case RequestStatusType.Virtual:
+								case RequestStatusType.Pending:
+								case RequestStatusType.InService:
+								case RequestStatusType.Pending_Call:
 
 									parms  = new ParamHash();
 										ParamHash lookupParms = new ParamHash();
@@ -1031,9 +1030,9 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 									break;
 								// A request that reaches one of these states leaves the active
 								// queue. Other statuses leave the queue row as it is.
-								case RequestStatusType.Closed:
-								case RequestStatusType.Canceled: 
-								case RequestStatusType.Visiting:
+								case RequestStatusType.Completed:
+								case RequestStatusType.Abandonded: 
+								case RequestStatusType.Void:
 									tempSql = DELETE_ACTIVE_REQUEST;
 									parms  = new ParamHash();
 									parms.Add("@requestID",sr.RequestID,DbType.Int32);
@@ -1436,7 +1435,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 				string sql = GET_XSELLS_BY_CUSTOMER;
 				parms.Add("@custID",custID,DbType.Int32);
 				// The query itself filters only on @custID.
-				parms.Add("@tableID",(int)CustomerLBO.PickType.LUTCrossSell,DbType.Int32);
+				parms.Add("@tableID",(int)LUTTableID.CrossSell,DbType.Int32);
 				tblXSell = GetRows(parms,sql).Tables[0];
 				return tblXSell;
 			}

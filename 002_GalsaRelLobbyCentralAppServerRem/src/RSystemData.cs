@@ -186,84 +186,84 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     retVal = true;
                     // Values are stored as strings. GetSystemData parses them back with Convert
                     // and Enum.Parse, so the stored text must stay in a form those accept.
-                    SetSystemOption(LUTTableID.SystemSettings, "smtpPort", 1, systemDataModel.SMTPPort.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "smtpTLS", 1, systemDataModel.EnableTLS.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "queueRefreshInterval", 1, systemDataModel.QueueRefreshInterval.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "singleSignon", 1, systemDataModel.UseSingleSignon.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "breakdownServices", 1, systemDataModel.BreakDownServices.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "requireCrossSell", 1, systemDataModel.RequireCrossSellSelection.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "showHelpOnOpen", 1, systemDataModel.ShowHelpOnOpen.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "enableQT", 1, systemDataModel.EnableQTPlugin.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "hideXSell", 1, systemDataModel.HideCrossSell.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "hideReferrer", 1, systemDataModel.HideReferrer.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "lcUpdateMsg", 1, systemDataModel.LobbyCentralUpdateMessageStatic.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "emailQueueAlert", 1, systemDataModel.SendQueueUpdateEmail.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "multiTicket", 1, systemDataModel.UseMultiCustomerTicketHandling.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "css", 1, systemDataModel.CSS);
+                    SetSystemOption(LUTTableID.SystemOptions, "smtpPort", 1, systemDataModel.SMTPPort.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "smtpTLS", 1, systemDataModel.EnableTLS.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "queueRefreshInterval", 1, systemDataModel.QueueRefreshInterval.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "singleSignon", 1, systemDataModel.UseSingleSignon.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "breakdownServices", 1, systemDataModel.BreakDownServices.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "requireCrossSell", 1, systemDataModel.RequireCrossSellSelection.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "showHelpOnOpen", 1, systemDataModel.ShowHelpOnOpen.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "enableQT", 1, systemDataModel.EnableQTPlugin.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "hideXSell", 1, systemDataModel.HideCrossSell.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "hideReferrer", 1, systemDataModel.HideReferrer.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "lcUpdateMsg", 1, systemDataModel.LobbyCentralUpdateMessageStatic.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "emailQueueAlert", 1, systemDataModel.SendQueueUpdateEmail.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "multiTicket", 1, systemDataModel.UseMultiCustomerTicketHandling.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "css", 1, systemDataModel.CSS);
 
-                    SetSystemOption(LUTTableID.SystemSettings, "interestColumnHeader1", 1, systemDataModel.InterestColHeader1);
-                    SetSystemOption(LUTTableID.SystemSettings, "interestColumnHeader2", 1, systemDataModel.InterestColHeader2);
-                    SetSystemOption(LUTTableID.SystemSettings, "interestColumnHeader3", 1, systemDataModel.InterestColHeader3);
-                    SetSystemOption(LUTTableID.SystemSettings, "interestColumnHeader4", 1, systemDataModel.InterestColHeader4);
-                    SetSystemOption(LUTTableID.SystemSettings, "maxTicketNumber", 1, systemDataModel.MaxTicketNumber.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "callQueueReminder", 1, systemDataModel.CallQueueReminder.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "internalCustIDReq", 1, systemDataModel.InternalCustomerNumberRequired.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "usersJoinQueue", 1, systemDataModel.UsersJoinQueue.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "keepChatOnTop", 1, systemDataModel.KeepChatOnTop.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "sendSMSToUsers", 1, systemDataModel.SendSMSToUsers.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "interestColumnHeader1", 1, systemDataModel.InterestColHeader1);
+                    SetSystemOption(LUTTableID.SystemOptions, "interestColumnHeader2", 1, systemDataModel.InterestColHeader2);
+                    SetSystemOption(LUTTableID.SystemOptions, "interestColumnHeader3", 1, systemDataModel.InterestColHeader3);
+                    SetSystemOption(LUTTableID.SystemOptions, "interestColumnHeader4", 1, systemDataModel.InterestColHeader4);
+                    SetSystemOption(LUTTableID.SystemOptions, "maxTicketNumber", 1, systemDataModel.MaxTicketNumber.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "callQueueReminder", 1, systemDataModel.CallQueueReminder.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "internalCustIDReq", 1, systemDataModel.InternalCustomerNumberRequired.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "usersJoinQueue", 1, systemDataModel.UsersJoinQueue.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "keepChatOnTop", 1, systemDataModel.KeepChatOnTop.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "sendSMSToUsers", 1, systemDataModel.SendSMSToUsers.ToString());
                     // This overload writes the value into the external-description slot, which the
                     // loader reads from extDesc. These keys must keep using it or the saved value
                     // reads back empty.
-                    SetSystemOption(LUTTableID.SystemSettings, "twilioPhone", 1, "", 0, systemDataModel.TwilioPhoneNumber);
-                    SetSystemOption(LUTTableID.SystemSettings, "twilioAccount", 1, "", 0, systemDataModel.TwilioAccountSID);
-                    SetSystemOption(LUTTableID.SystemSettings, "twilioToken", 1, "", 0, systemDataModel.TwilioToken);
-                    SetSystemOption(LUTTableID.SystemSettings, "disableAppointments", 1, systemDataModel.DisableAppointmentCheckIn.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "disableVisitorCenter", 1, systemDataModel.DisableVisitorCenter.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "emailWorkNotification", 1, systemDataModel.SendWorkTicketNotification.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "showAllUsers", 1, systemDataModel.ShowAllUsersAtLocation.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "hideAccountNumberField", 1, systemDataModel.HideAccountNumberField.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "hideInternalCustNumField", 1, systemDataModel.HideInternalCustomerNumberField.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "twilioPhone", 1, "", 0, systemDataModel.TwilioPhoneNumber);
+                    SetSystemOption(LUTTableID.SystemOptions, "twilioAccount", 1, "", 0, systemDataModel.TwilioAccountSID);
+                    SetSystemOption(LUTTableID.SystemOptions, "twilioToken", 1, "", 0, systemDataModel.TwilioToken);
+                    SetSystemOption(LUTTableID.SystemOptions, "disableAppointments", 1, systemDataModel.DisableAppointmentCheckIn.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "disableVisitorCenter", 1, systemDataModel.DisableVisitorCenter.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "emailWorkNotification", 1, systemDataModel.SendWorkTicketNotification.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "showAllUsers", 1, systemDataModel.ShowAllUsersAtLocation.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "hideAccountNumberField", 1, systemDataModel.HideAccountNumberField.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "hideInternalCustNumField", 1, systemDataModel.HideInternalCustomerNumberField.ToString());
                     // Enums are stored as their integer value. Enum.Parse on load accepts that
                     // numeric text.
-                    SetSystemOption(LUTTableID.SystemSettings, "cardreaderOption", 1, ((int)systemDataModel.CardReaderOption).ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "passwordExpireDays", 1, systemDataModel.PasswordExpireDays.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "olsSubscriberID", 1, systemDataModel.OLSSubscriberID);
-                    SetSystemOption(LUTTableID.SystemSettings, "olsToken", 1, systemDataModel.OLSToken);
+                    SetSystemOption(LUTTableID.SystemOptions, "cardreaderOption", 1, ((int)systemDataModel.CardReaderOption).ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "passwordExpireDays", 1, systemDataModel.PasswordExpireDays.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "olsSubscriberID", 1, systemDataModel.OLSSubscriberID);
+                    SetSystemOption(LUTTableID.SystemOptions, "olsToken", 1, systemDataModel.OLSToken);
 
-                    SetSystemOption(LUTTableID.SystemSettings, "repeatNotification", 1, systemDataModel.RepeatNotification.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "hideLoggedOutUsers", 1, systemDataModel.HideLoggedOutUsers.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "disableCFValEdit", 1, systemDataModel.DisableCFValidationEdit.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "notifySupervisorCount", 1, systemDataModel.NotificationCountSupervisor.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "notifyUserCount", 1, systemDataModel.NotificationCountUser.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "repeatNotification", 1, systemDataModel.RepeatNotification.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "hideLoggedOutUsers", 1, systemDataModel.HideLoggedOutUsers.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "disableCFValEdit", 1, systemDataModel.DisableCFValidationEdit.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "notifySupervisorCount", 1, systemDataModel.NotificationCountSupervisor.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "notifyUserCount", 1, systemDataModel.NotificationCountUser.ToString());
 
-                    SetSystemOption(LUTTableID.SystemSettings, "maskCustEmail", 1, systemDataModel.MaskCustNameEmails.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "includeCFInEmail", 1, systemDataModel.IncludeCustomFieldsInEmail.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "repeatODAlert", 1, systemDataModel.RepeatODAlert.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "allowCustNotify", 1, systemDataModel.AllowCustomerNotification.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "maskCustEmail", 1, systemDataModel.MaskCustNameEmails.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "includeCFInEmail", 1, systemDataModel.IncludeCustomFieldsInEmail.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "repeatODAlert", 1, systemDataModel.RepeatODAlert.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "allowCustNotify", 1, systemDataModel.AllowCustomerNotification.ToString());
 
-                    SetSystemOption(LUTTableID.SystemSettings, "userActivityRet", 1, systemDataModel.UserActivityToRetain.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "sortByOrigIn", 1, systemDataModel.SortByOriginalTimeIn.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "assignKioskCustomer", 1, systemDataModel.AssignKioskCustomer.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "disableHelpCard", 1, systemDataModel.DisableHelpCard.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "userActivityRet", 1, systemDataModel.UserActivityToRetain.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "sortByOrigIn", 1, systemDataModel.SortByOriginalTimeIn.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "assignKioskCustomer", 1, systemDataModel.AssignKioskCustomer.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "disableHelpCard", 1, systemDataModel.DisableHelpCard.ToString());
 
-                    SetSystemOption(LUTTableID.SystemSettings, "exchangeURL", 1, "", 0, systemDataModel.ExchangeServerURL);
-                    SetSystemOption(LUTTableID.SystemSettings, "impUser", 1, "", 0, systemDataModel.ImpersonateUser);
-                    SetSystemOption(LUTTableID.SystemSettings, "impPassword", 1, "", 0, systemDataModel.ImpersonatePassword);
-                    SetSystemOption(LUTTableID.SystemSettings, "showAllAssignedUsers", 1, systemDataModel.ShowAllAssignUsers.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "exchangeURL", 1, "", 0, systemDataModel.ExchangeServerURL);
+                    SetSystemOption(LUTTableID.SystemOptions, "impUser", 1, "", 0, systemDataModel.ImpersonateUser);
+                    SetSystemOption(LUTTableID.SystemOptions, "impPassword", 1, "", 0, systemDataModel.ImpersonatePassword);
+                    SetSystemOption(LUTTableID.SystemOptions, "showAllAssignedUsers", 1, systemDataModel.ShowAllAssignUsers.ToString());
 
-                    SetSystemOption(LUTTableID.SystemSettings, "apptSlotInt", 1, systemDataModel.ApptSlotInterval.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "showVstrByQ", 1, systemDataModel.ShowVisitorByQueue.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "useLastNameFirst", 1, systemDataModel.UseLastNameFirst.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "operationMode", 1, ((int)systemDataModel.OperationMode).ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "closeAfterOpen", 1, systemDataModel.CloseAfterCheckIn.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "notifyOnDelete", 1, systemDataModel.NotifyOnDelete.ToString());
-                    SetSystemOption(LUTTableID.SystemSettings, "combineQueues", 1, systemDataModel.CombineQueues.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "apptSlotInt", 1, systemDataModel.ApptSlotInterval.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "showVstrByQ", 1, systemDataModel.ShowVisitorByQueue.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "useLastNameFirst", 1, systemDataModel.UseLastNameFirst.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "operationMode", 1, ((int)systemDataModel.OperationMode).ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "closeAfterOpen", 1, systemDataModel.CloseAfterCheckIn.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "notifyOnDelete", 1, systemDataModel.NotifyOnDelete.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "combineQueues", 1, systemDataModel.CombineQueues.ToString());
                     // A null title is skipped, so the stored title is kept rather than cleared.
                     if (systemDataModel.InterestSectionTitle != null)
                     {
-                        SetSystemOption(LUTTableID.SystemSettings, "interestSectionTitle", 1, systemDataModel.InterestSectionTitle);
+                        SetSystemOption(LUTTableID.SystemOptions, "interestSectionTitle", 1, systemDataModel.InterestSectionTitle);
                     }
-                    SetSystemOption(LUTTableID.SystemSettings, "notificationMethod", 1, systemDataModel.NotificationMethod.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "notificationMethod", 1, systemDataModel.NotificationMethod.ToString());
 
                     // A null list keeps the stored colours. An empty list is saved as "[]".
                     if (systemDataModel.ListAlertColors != null)
@@ -271,12 +271,12 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                         JavaScriptSerializer serializer = new JavaScriptSerializer();
                         // Saved as JSON in the external slot. The alertColors case in
                         // GetSystemData deserializes it back to the same list type.
-                        SetSystemOption(LUTTableID.SystemSettings, "alertColors", 1, "", 0, serializer.Serialize(systemDataModel.ListAlertColors));
+                        SetSystemOption(LUTTableID.SystemOptions, "alertColors", 1, "", 0, serializer.Serialize(systemDataModel.ListAlertColors));
                     }
 
-                    SetSystemOption(LUTTableID.SystemSettings, "qmonitorAdFolder", 1, "", 0, systemDataModel.QMonitorAdFolder);
-                    SetSystemOption(LUTTableID.SystemSettings, "imageCapFolder", 1, "", 0, systemDataModel.ImageCaptureFolder);
-                    SetSystemOption(LUTTableID.SystemSettings, "maxApptPerSlot", 1, systemDataModel.MaxAppointmentPerSlot.ToString());
+                    SetSystemOption(LUTTableID.SystemOptions, "qmonitorAdFolder", 1, "", 0, systemDataModel.QMonitorAdFolder);
+                    SetSystemOption(LUTTableID.SystemOptions, "imageCapFolder", 1, "", 0, systemDataModel.ImageCaptureFolder);
+                    SetSystemOption(LUTTableID.SystemOptions, "maxApptPerSlot", 1, systemDataModel.MaxAppointmentPerSlot.ToString());
 
 
                 }
@@ -433,7 +433,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     // The lookup table has to share this instance's connection before any query
                     // runs.
                     lutTable.PrimaryConnect = this.PrimaryConnect;
-                    DataSet dsItems = lutTable.GetItems((int)LUTTableID.SystemSettings);
+                    DataSet dsItems = lutTable.GetItems((int)LUTTableID.SystemOptions);
                     foreach (DataRow dr in dsItems.Tables[0].Select())
                     {
                         object dataValue = null;

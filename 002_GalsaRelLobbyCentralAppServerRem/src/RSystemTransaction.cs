@@ -4,7 +4,6 @@ using System.Data;
 
 using GalsaRel.DatabaseManager;
 
-using GalsaRel.LobbyCentral.Common;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 
 
@@ -12,16 +11,16 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 {
     public class RSystemTransaction : RBase
     {
-        static readonly string GET_TRANSACTION = "SELECT * FROM tblSystem_Transaction WHERE auditID=@auditID";
-        static readonly string GET_TRANSACTIONS_BY_ID = "SELECT * FROM tblSystem_Transaction WHERE userID=@userID";
+        static readonly string GET_TRANSACTION = "SELECT * FROM tblSystemTransaction WHERE auditID=@auditID";
+        static readonly string GET_TRANSACTIONS_BY_ID = "SELECT * FROM tblSystemTransaction WHERE userID=@userID";
         /// <summary>
         /// The end date is inclusive. Rows up to, but not including, midnight of the following day
         /// match, so an end date of day D keeps everything logged on D.
         /// </summary>
-        static readonly string GET_TRANSACTIONS_BY_DATE = "SELECT * FROM tblSystem_Transaction WHERE tranDateTime >= @startDate AND tranDateTime < DATEADD(d,1,@endDate)";
+        static readonly string GET_TRANSACTIONS_BY_DATE = "SELECT * FROM tblSystemTransaction WHERE tranDateTime >= @startDate AND tranDateTime < DATEADD(d,1,@endDate)";
         static readonly string INSERT_TRANSACTION = "INSERT INTO tblSystemTransaction (tranDateTime,activity,userID,logType) VALUES(@tranDateTime,@activity,@userID,@logType)";
         static readonly string UPDATE_TRANSACTON = "UPDATE tblSystemTransaction SET tranDateTime=@tranDateTime, activity=@activity, userID=@userID, logType=@logType WHERE auditID=@auditID";
-        static readonly string DELETE_TRANSACTION = "DELETE FROM tblSystem_Transaction WHERE tranDateTime >= @startDate AND tranDateTime < DATEADD(d,1,@endDate)";
+        static readonly string DELETE_TRANSACTION = "DELETE FROM tblSystemTransaction WHERE tranDateTime >= @startDate AND tranDateTime < DATEADD(d,1,@endDate)";
 
         public AuditTransactionModel GetTransaction(int auditID)
         {

@@ -1,7 +1,6 @@
 using GalsaRel.DatabaseManager;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 using GalsaRel.LobbyCentral.AppServer.Remoting.Database;
-using GalsaRel.LobbyCentral.Common;
 using GalsaRel.Utils.Security;
 using System;
 using System.Collections.Generic;
@@ -315,7 +314,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     // Per-user preferences are lookup-table items keyed by the USER table ID and
                     // this user's ID. They are read only after the user row is found, because they
                     // need its userID.
-                    DataView dv = lutTable.GetItems((int)LUTTableID.USER, userDS.UserID).Tables[0].DefaultView;
+                    DataView dv = lutTable.GetItems((int)LUTTableID.UserPref, userDS.UserID).Tables[0].DefaultView;
 
                     foreach (DataRowView drv in dv)
                     {
@@ -1301,21 +1300,21 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     hidefromassignlists
                      */
                   
-                    SetSystemOption(LUTTableID.USER, "checkinsoundfile", 1, userDS.CheckInSoundFile, retVal);
+                    SetSystemOption(LUTTableID.UserPref, "checkinsoundfile", 1, userDS.CheckInSoundFile, retVal);
 
-                    SetSystemOption(LUTTableID.USER, "overduesoundfile", 1, userDS.OverdueSoundFile, retVal);
+                    SetSystemOption(LUTTableID.UserPref, "overduesoundfile", 1, userDS.OverdueSoundFile, retVal);
 
-                    SetSystemOption(LUTTableID.USER, "notificationMethod", 1, userDS.NotificationMethod.ToString(), retVal);
+                    SetSystemOption(LUTTableID.UserPref, "notificationMethod", 1, userDS.NotificationMethod.ToString(), retVal);
 
-                    SetSystemOption(LUTTableID.USER, "pullInterval", 1, userDS.PullIntervalInMS.ToString(), retVal);
+                    SetSystemOption(LUTTableID.UserPref, "pullInterval", 1, userDS.PullIntervalInMS.ToString(), retVal);
 
-                    SetSystemOption(LUTTableID.USER, "expandWaitingList", 1, userDS.ExpandWaitingList.ToString(), retVal);
+                    SetSystemOption(LUTTableID.UserPref, "expandWaitingList", 1, userDS.ExpandWaitingList.ToString(), retVal);
 
-                    SetSystemOption(LUTTableID.USER, "showAllInService", 1, userDS.ShowAllInServiceRequests.ToString(), retVal);
+                    SetSystemOption(LUTTableID.UserPref, "showAllInService", 1, userDS.ShowAllInServiceRequests.ToString(), retVal);
 
-                    SetSystemOption(LUTTableID.USER, "notificationPlugin", 1, userDS.NotificationPlugIn.ToString(), retVal);
+                    SetSystemOption(LUTTableID.UserPref, "notificationPlugin", 1, userDS.NotificationPlugIn.ToString(), retVal);
 
-                    SetSystemOption(LUTTableID.USER, "hideFromAssignLists", 1, userDS.HideFromAssignmentLists.ToString(), retVal);
+                    SetSystemOption(LUTTableID.UserPref, "hideFromAssignLists", 1, userDS.HideFromAssignmentLists.ToString(), retVal);
 
                     #endregion
                 }

@@ -1,6 +1,5 @@
 using GalsaRel.DatabaseManager;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.Common;
 using System;
 using System.Data;
 using System.Reflection;

@@ -5,11 +5,8 @@ using System.Security.Cryptography;
 using System.Resources;
 using GalsaRel.DatabaseManager;
 
-using GalsaRel.LobbyCentral.AppServer.Remoting.Properties;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.Common;
 
-using us = GalsaRel.LobbyCentral.AppServer.Remoting.Common;
 
 using System.Data.SqlClient;
 

@@ -15,6 +15,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct
         /// </summary>
         public DateTime TranDateTime { get; set; } = DateTime.Now;
         public string Activity { get; set; } = "";
-        public SystemTransactionAuditType LogType { get; set; } = SystemTransactionAuditType.Info;
+        public SystemTransactionAuditType LogType { get; set; } = SystemTransactionAuditType.Information;
     }
 }

@@ -1,4 +1,3 @@
-using GalsaRel.LobbyCentral.Common;
 
 
 namespace GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct

@@ -20,8 +20,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct
 
         public LMQueueDS()
         {
-            // New queues default to the Visitor type.
-            QueueType = QueueType.Visitor;
+            // New queues default to the Lobby type.
+            QueueType = QueueType.Lobby;
             // Metadata is always created here, so it is non-null on a new instance.
             Metadata = new QueueMetaData();
         }

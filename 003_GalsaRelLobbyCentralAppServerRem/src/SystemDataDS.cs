@@ -118,8 +118,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct
             ImpersonatePassword = "";
             // Appointment slot interval defaults to 15.
             ApptSlotInterval = 15;
-            // New settings start in Open operation mode.
-            OperationMode = OperationMode.Open;
+            // New settings start in Customer operation mode.
+            OperationMode = OperationMode.Customer;
             AttachemntDirectory = "";
             ListAlertColors = new List<ListAlertColor>();
             ExchangeServerURL = "";

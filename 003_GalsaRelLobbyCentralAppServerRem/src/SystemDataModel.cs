@@ -108,9 +108,9 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct
         public bool DisableHelpCard { get; set; }
         public bool CloseAfterCheckIn { get; set; }
         /// <summary>
-        /// Defaults to Standard mode.
+        /// Defaults to Customer mode.
         /// </summary>
-        public OperationMode OperationMode { get; set; } = OperationMode.Standard;
+        public OperationMode OperationMode { get; set; } = OperationMode.Customer;
         public string ExchangeServerURL { get; set; } = "";
         public string ImpersonateUser { get; set; } = "";
         public string ImpersonatePassword { get; set; } = "";
