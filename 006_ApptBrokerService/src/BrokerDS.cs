@@ -146,6 +146,28 @@ namespace ApptBrokerService
          public int UserID { get; set; }
      }
 
+     /// <summary>
+     /// One booking as parsed from a request's name=value pairs. ScheduledDate gives the day and
+     /// ScheduledTime the time of day.
+     /// </summary>
+     [Serializable]
+     public class AppointmentObj
+     {
+         public int LocationID { get; set; }
+         public int QueueID { get; set; }
+         public int ServiceID { get; set; }
+         public int RequestedUserID { get; set; }
+         public string OtherServiceDesc { get; set; }
+         public string FirstName { get; set; }
+         public string LastName { get; set; }
+         public string Email { get; set; }
+         public string Phone { get; set; }
+         public string Comments { get; set; }
+         public string CompanyID { get; set; }
+         public DateTime ScheduledDate { get; set; }
+         public DateTime ScheduledTime { get; set; }
+     }
+
     /// <summary>
     /// The three values are negative, so they stay apart from user IDs drawn from a positive range;
     /// only -100, -101 and -102 are defined.

@@ -117,7 +117,7 @@ namespace ApptBrokerService
                         // OLSToken only takes effect after a reconnect.
                         RSystemData system = new RSystemData();
                         system.PrimaryConnect = DBFactory.ConnectionString;
-                        SystemDS appSystemData = system.GetSystemData();
+                        SystemDataModel appSystemData = system.GetSystemData();
                         string apptToken = appSystemData.OLSToken;
 
                         // The channel is "/" plus the token. Requests sent to any other channel
@@ -585,7 +585,7 @@ namespace ApptBrokerService
                         case "schedTime":
                             // Only the time of day is used from this value later on. Its date part
                             // is ignored.
-                            ao.ScheduldTime = Convert.ToDateTime(lastValue);
+                            ao.ScheduledTime = Convert.ToDateTime(lastValue);
                             break;
                         case "requestedUserID":
                             ao.RequestedUserID = Convert.ToInt32(lastValue);
@@ -676,20 +676,20 @@ namespace ApptBrokerService
                 }
                 else
                 {
-                    serviceRequest.Status = RequestStatusType.Reserved;
+                    serviceRequest.Status = RequestStatusType.Appointment;
                 }
                 serviceRequest.QueueID = appointment.QueueID;
                 serviceRequest.Note = appointment.Comments;
-                // Joins the date part of ScheduledDate with the time of ScheduldTime. For example,
+                // Joins the date part of ScheduledDate with the time of ScheduledTime. For example,
                 // a scheduled day with 14:30:00 as the time gives that day at 14:30:00.
-                serviceRequest.ScheduledDate = new DateTime(appointment.ScheduledDate.Year, appointment.ScheduledDate.Month, appointment.ScheduledDate.Day, appointment.ScheduldTime.Hour, appointment.ScheduldTime.Minute, appointment.ScheduldTime.Second);
+                serviceRequest.ScheduledDate = new DateTime(appointment.ScheduledDate.Year, appointment.ScheduledDate.Month, appointment.ScheduledDate.Day, appointment.ScheduledTime.Hour, appointment.ScheduledTime.Minute, appointment.ScheduledTime.Second);
                 serviceRequest.RequestedUserID = appointment.RequestedUserID;
                 serviceRequest.NotifyBySMS = false;
                 serviceRequest.ReferredBy = 0;
                 serviceRequest.SpecialNeeds = null;
 
                 //Visit the queue and write the requst
-                requestID = rsreq.WriteRequest(serviceRequest, QueueType.Service, true);
+                requestID = rsreq.WriteRequest(serviceRequest, QueueType.Lobby, true);
                 // The returned ID is used only when WriteRequest has not already filled in
                 // RequestID.
                 if (serviceRequest.RequestID == 0)
@@ -707,10 +707,10 @@ namespace ApptBrokerService
                     reservation.LocationID = appointment.LocationID;
                     reservation.CustID = serviceRequest.CustomerID;
                     reservation.QueueID = serviceRequest.QueueID;
-                    // The reservation is always Reserved, even when the request itself is Pending.
-                    reservation.Status = RequestStatusType.Reserved;
+                    // The reservation is always stored as Appointment, even when the request itself is Pending.
+                    reservation.Status = RequestStatusType.Appointment;
                     reservation.SlotDate = appointment.ScheduledDate;
-                    reservation.SlotTime = appointment.ScheduldTime;
+                    reservation.SlotTime = appointment.ScheduledTime;
                     RReservation rr = new RReservation();
                     rr.PrimaryConnect = DBFactory.ConnectionString;
                     rr.WriteReservation(reservation);
@@ -738,7 +738,7 @@ namespace ApptBrokerService
                     //Check to see if we should send email to requestor
                     RSystemData system = new RSystemData();
                     system.PrimaryConnect = DBFactory.ConnectionString;
-                    SystemDS systemData = system.GetSystemData();
+                    SystemDataModel systemData = system.GetSystemData();
 
                     // E-mail goes to the requested staff member, not to the customer, and only
                     // when a staff member was chosen.
@@ -746,7 +746,7 @@ namespace ApptBrokerService
                     {
                         RUser ru = new RUser();
                         ru.PrimaryConnect = DBFactory.ConnectionString;
-                        UserDS rUser = ru.GetUser(appointment.RequestedUserID);
+                        UserModel rUser = ru.GetUser(appointment.RequestedUserID);
 
                         if (!string.IsNullOrEmpty(rUser.Email))
                         {
@@ -777,7 +777,7 @@ namespace ApptBrokerService
                                 sb.AppendLine("A LobbyCentral appointment has been assigned to you.\n");
                                 sb.AppendFormat("Name:  {0} {1}\n", appointment.FirstName, appointment.LastName);
                                 sb.AppendFormat("Date: {0}\n", appointment.ScheduledDate.ToShortDateString());
-                                sb.AppendFormat("Time: {0}\n", appointment.ScheduldTime.ToShortTimeString());
+                                sb.AppendFormat("Time: {0}\n", appointment.ScheduledTime.ToShortTimeString());
                                 sb.AppendFormat("Location:  {0}\n", lds.LocationName);
                                 sb.AppendFormat("Service: {0}\n", service);
                                 sb.AppendFormat("Comments: {0}\n", appointment.Comments);

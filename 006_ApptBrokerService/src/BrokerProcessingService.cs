@@ -3,7 +3,7 @@ using FM.WebSync.Core;
 using GalsaRel.DatabaseManager;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.Common;
+using GalsaRel.LobbyCentral;
 using log4net;
 using System;
 using System.Collections;
@@ -97,7 +97,7 @@ namespace ApptBrokerService {
             try {
                 //Connect to the server to listen for messages
                 ClientArgs args = new ClientArgs {
-                    RequestUrl = string.Format("{0}/request.ashx", "https://msgserver.example")
+                    RequestUrl = string.Format("{0}/request.ashx", ConfigurationManager.AppSettings["messageServerURL"])
                 };
 
                 // The client is static, so a second call replaces the one every subscription
@@ -177,7 +177,7 @@ namespace ApptBrokerService {
 
                 // The payload is JSON. Its DataOut field holds a query-string-like text such as
                 // "action=getSlotsForDay&locID=3&queueID=7&sdate=2/1/2020".
-                ApptBrokerService.models.BrokerModel message = serializer.Deserialize<ApptBrokerService.models.BrokerModel>(data);
+                BrokerDS message = serializer.Deserialize<BrokerDS>(data);
                 this.transactionID = message.RequestID;
 
                 if (!String.IsNullOrEmpty(message.DataOut)) {
@@ -217,7 +217,7 @@ namespace ApptBrokerService {
                             case "deleteAppointment":
                                 break;
                             case "ping":
-                                ApptBrokerService.models.AppointmentResponseModel pResponse = new ApptBrokerService.models.AppointmentResponseModel();
+                                AppointmentResponseObject pResponse = new AppointmentResponseObject();
                                 pResponse.Error = "";
                                 pResponse.ErrorValue = 0;
                                 // The ping reply carries only a success flag as its data.
@@ -241,7 +241,7 @@ namespace ApptBrokerService {
                                 // which reads more keys than the loop above.
                                 // GetAppointmentParameters never returns null, so the null check
                                 // does not skip anything.
-                                ApptBrokerService.models.AppointmentBrokerModel appointment = GetAppointmentParameters(nameValuePairs);
+                                AppointmentObj appointment = GetAppointmentParameters(nameValuePairs);
                                 if (appointment != null) {
                                     // "writeAppointment" books the slot as accepted.
                                     // "writeAppointmentPending" books it as pending approval and
@@ -272,7 +272,7 @@ namespace ApptBrokerService {
         /// </summary>
         private void GetLocations() {
             try {
-                List<ApptBrokerService.models.LobbyCentralLocationModel> locations = new List<ApptBrokerService.models.LobbyCentralLocationModel>();
+                List<LobbyCentralLocation> locations = new List<LobbyCentralLocation>();
 
                 RLocation rl = new RLocation() {
                     PrimaryConnect = DBFactory.ConnectionString
@@ -283,14 +283,14 @@ namespace ApptBrokerService {
                 // locations are still loaded, but they are not sent.
                 dataView.RowFilter = "status=1";
                 foreach (DataRowView rowView in dataView) {
-                    ApptBrokerService.models.LobbyCentralLocationModel location = new ApptBrokerService.models.LobbyCentralLocationModel();
+                    LobbyCentralLocation location = new LobbyCentralLocation();
                     location.LocationID = Convert.ToInt32(rowView["locationID"]);
                     location.LocationName = rowView["locationName"].ToString();
 
                     locations.Add(location);
                 }
 
-                ApptBrokerService.models.AppointmentResponseModel response = new ApptBrokerService.models.AppointmentResponseModel();
+                AppointmentResponseObject response = new AppointmentResponseObject();
                 response.Error = "";
                 response.ErrorValue = 0;
 
@@ -307,7 +307,7 @@ namespace ApptBrokerService {
         /// </summary>
         private void GetUsers(int queueID) {
             try {
-                List<ApptBrokerService.models.EmployeeModel> employees = new List<ApptBrokerService.models.EmployeeModel>();
+                List<Employee> employees = new List<Employee>();
 
                 RLMQueue rlmQueue = new RLMQueue() {
                     PrimaryConnect = DBFactory.ConnectionString
@@ -318,13 +318,13 @@ namespace ApptBrokerService {
                 dataView.RowFilter = "status = 1 AND (userLevel = 1 OR userLevel = 2)";
 
                 foreach (DataRowView rowView in dataView) {
-                    ApptBrokerService.models.EmployeeModel employee = new ApptBrokerService.models.EmployeeModel();
+                    Employee employee = new Employee();
                     employee.UserID = Convert.ToInt32(rowView["userID"]);
                     employee.FullName = string.Format("{0} {1}", rowView["firstName"], rowView["lastName"]);
                     employees.Add(employee);
                 }
 
-                ApptBrokerService.models.AppointmentResponseModel response = new ApptBrokerService.models.AppointmentResponseModel();
+                AppointmentResponseObject response = new AppointmentResponseObject();
                 response.Error = "";
                 response.ErrorValue = 0;
 
@@ -341,7 +341,7 @@ namespace ApptBrokerService {
         /// <param name="locationID"></param>
         private void GetQueueServices(int locationID) {
             try {
-                List<ApptBrokerService.models.LobbyCentralQueueModel> queues = new List<ApptBrokerService.models.LobbyCentralQueueModel>();
+                List<LCQueue> queues = new List<LCQueue>();
 
                 RService rservice = new RService() {
                     PrimaryConnect = DBFactory.ConnectionString
@@ -354,14 +354,14 @@ namespace ApptBrokerService {
                 dataView.Sort = "queueName, serviceName";
 
                 string compareQueueName = "";
-                ApptBrokerService.models.LobbyCentralQueueModel queue = null;
-                ApptBrokerService.models.LobbyCentralServiceModel service = null;
+                LCQueue queue = null;
+                LCService service = null;
 
                 // Rows arrive sorted by queue name. A change of name closes the previous queue and
                 // starts a new one. Two queues with the same name but different IDs would merge
                 // into one entry.
                 foreach (DataRowView rowView in dataView) {
-                    service = new ApptBrokerService.models.LobbyCentralServiceModel();
+                    service = new LCService();
 
                     if (!rowView["queueName"].ToString().Equals(compareQueueName)) {
 
@@ -379,11 +379,11 @@ namespace ApptBrokerService {
                             queues.Add(queue);
                         }
 
-                        queue = new ApptBrokerService.models.LobbyCentralQueueModel();
+                        queue = new LCQueue();
                         queue.QueueID = Convert.ToInt32(rowView["queueID"]);
                         queue.QueueName = rowView["queueName"].ToString();
                         queue.QueueStatus = Convert.ToInt32(rowView["queueStatus"]);
-                        queue.Services = new List<ApptBrokerService.models.LobbyCentralServiceModel>();
+                        queue.Services = new List<LCService>();
 
                         service.ServiceID = Convert.ToInt32(rowView["serviceID"]);
                         service.ServiceName = rowView["serviceName"].ToString();
@@ -409,7 +409,7 @@ namespace ApptBrokerService {
                 // name appears. When there are no rows, nothing is added and an empty list is
                 // sent.
                 if (queue != null) {
-                    service = new ApptBrokerService.models.LobbyCentralServiceModel();
+                    service = new LCService();
                     service.ServiceID = -1;
                     service.ServiceName = "Other Service";
                     service.ServiceStatus = 1;
@@ -417,7 +417,7 @@ namespace ApptBrokerService {
                     queues.Add(queue);
                 }
 
-                ApptBrokerService.models.AppointmentResponseModel response = new ApptBrokerService.models.AppointmentResponseModel();
+                AppointmentResponseObject response = new AppointmentResponseObject();
                 response.Error = "";
                 response.ErrorValue = 0;
 
@@ -439,7 +439,7 @@ namespace ApptBrokerService {
                     PrimaryConnect = DBFactory.ConnectionString
                 };
 
-                ApptBrokerService.models.LobbyCentralReservationModel reservations = new ApptBrokerService.models.LobbyCentralReservationModel();
+                LCReservations reservations = new LCReservations();
 
                 DataView dataView = rreservation.GetReservations(scheduledDate, locationID).DefaultView;
                 dataView.Sort = "slotTime";
@@ -476,7 +476,7 @@ namespace ApptBrokerService {
                     reservations.BlackOutDates.Add(blackout);
                 }
 
-                ApptBrokerService.models.AppointmentResponseModel response = new ApptBrokerService.models.AppointmentResponseModel();
+                AppointmentResponseObject response = new AppointmentResponseObject();
                 response.Error = "";
                 response.ErrorValue = 0;
 
@@ -492,9 +492,9 @@ namespace ApptBrokerService {
         /// </summary>
         /// <param name="nameValues"></param>
         /// <returns></returns>
-        private ApptBrokerService.models.AppointmentBrokerModel GetAppointmentParameters(string[] nameValues) {
+        private AppointmentObj GetAppointmentParameters(string[] nameValues) {
             try {
-                ApptBrokerService.models.AppointmentBrokerModel appt = new ApptBrokerService.models.AppointmentBrokerModel();
+                AppointmentObj appt = new AppointmentObj();
                 appt.OtherServiceDesc = "";
 
                 foreach (string nameValue in nameValues) {
@@ -562,7 +562,7 @@ namespace ApptBrokerService {
         /// Write an appointment to LobbyCentral.
         /// </summary>
         /// <param name="appointment"></param>
-        private void WriteAppointment(ApptBrokerService.models.AppointmentBrokerModel appointment, bool requiresApproval) {
+        private void WriteAppointment(AppointmentObj appointment, bool requiresApproval) {
             try {
                 int customerID = 0;
 
@@ -625,10 +625,10 @@ namespace ApptBrokerService {
                 rreq.TicketNumber = (ticketID % 100) + 1;
                 rreq.AccountID = accountID;
                 if (requiresApproval) {
-                    rreq.Status = RequestStatusType.AppointmentPending;
+                    rreq.Status = RequestStatusType.Appointment_Pending_Approval;
                 }
                 else {
-                    rreq.Status = RequestStatusType.AppointmentAccepted;
+                    rreq.Status = RequestStatusType.Appointment;
                 }
 
                 rreq.QueueID = appointment.QueueID;
@@ -660,7 +660,7 @@ namespace ApptBrokerService {
                     reservation.QueueID = rreq.QueueID;
                     // The reservation is always stored as accepted, even when the request itself
                     // is pending approval.
-                    reservation.Status = RequestStatusType.AppointmentAccepted;
+                    reservation.Status = RequestStatusType.Appointment;
                     reservation.SlotDate = appointment.ScheduledDate;
                     reservation.SlotTime = appointment.ScheduledTime;
 
@@ -690,7 +690,7 @@ namespace ApptBrokerService {
                         PrimaryConnect = DBFactory.ConnectionString
                     };
 
-                    SystemDataDS sysData = rsys.GetSystemData();
+                    SystemDataModel sysData = rsys.GetSystemData();
                     // The invite is sent only when system data allows queue emails and a specific
                     // staff member was requested.
                     if (sysData.SendQueueUpdateEmail && appointment.RequestedUserID > 0) {
@@ -698,7 +698,7 @@ namespace ApptBrokerService {
                             PrimaryConnect = DBFactory.ConnectionString
                         };
 
-                        UserDS user = ruser.GetUser(appointment.RequestedUserID);
+                        UserModel user = ruser.GetUser(appointment.RequestedUserID);
                         if (!String.IsNullOrEmpty(user.Email)) {
                             // Mail failures are only logged, so a booking that is already written
                             // is still reported as a success.
@@ -760,7 +760,7 @@ namespace ApptBrokerService {
 
                                 subject = string.Format("LobbyCentral Appointment:  {0}", appointment.LastName);
                                 //send email
-                                AsyncMailManagerService mailman = new AsyncMailManagerService();
+                                GalsaRel.Tools.AsyncMailManager mailman = new GalsaRel.Tools.AsyncMailManager();
                                 mailman.Recipients = new ArrayList();
                                 mailman.Recipients.Add(user.Email);
 
@@ -795,7 +795,7 @@ namespace ApptBrokerService {
                 }
 
 
-                ApptBrokerService.models.AppointmentResponseModel response = new ApptBrokerService.models.AppointmentResponseModel();
+                AppointmentResponseObject response = new AppointmentResponseObject();
                 response.Error = "";
                 response.ErrorValue = 0;
 
@@ -812,14 +812,14 @@ namespace ApptBrokerService {
         /// </summary>
         /// <param name="aro"></param>
         /// <param name="data"></param>
-        private void WriteOutput(ApptBrokerService.models.AppointmentResponseModel aro, object data) {
+        private void WriteOutput(AppointmentResponseObject aro, object data) {
             // The reply is posted as a form with three fields: the JSON of the response and its
             // data, the token, and tranID.
             try {
-                string olsURL = "https://schedule.example/handlers/Op2CloudBroker.ashx?version=2";
+                string olsURL = ConfigurationManager.AppSettings["schedulerReplyURL"];
 
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
-                ApptBrokerService.models.OutputResponseModel resp = new ApptBrokerService.models.OutputResponseModel();
+                OutputObject resp = new OutputObject();
                 resp.Response = aro;
                 resp.Data = data;
                 string responseObj = serializer.Serialize(resp);
@@ -854,7 +854,7 @@ namespace ApptBrokerService {
 
                 Publisher eventPublisher = new Publisher(args);
 
-                ApptBrokerService.models.SenderModel info = new ApptBrokerService.models.SenderModel();
+                SenderDS info = new SenderDS();
                 info.QueueID = queueID;
                 info.LocationID = locationID;
                 info.CustomerName = "";
