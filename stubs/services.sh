@@ -1,0 +1,72 @@
+#!/usr/bin/env bash
+# Starts and stops the local services the project's tests and local runs need:
+# a private PostgreSQL 15 cluster and the SQL Server stand-in (stubs/SqlServer) in front of it.
+# Usage: stubs/services.sh start|stop
+# Ports: PGPORT_LC (default 55432), SQLPORT_LC (default 14330). PIDs and logs: /tmp/lobbycentral-run.
+set -euo pipefail
+
+ROOT="$(cd "$(dirname "$0")/.." && pwd)"
+PGBIN="${PGBIN:-/usr/lib/postgresql/15/bin}"
+PGPORT_LC="${PGPORT_LC:-55432}"
+SQLPORT_LC="${SQLPORT_LC:-14330}"
+PGDATA_LC=/tmp/lobbycentral-pg/data
+RUN=/tmp/lobbycentral-run
+SCHEMA="$ROOT/002_GalsaRelLobbyCentralAppServerRem/Database/LobbyCentral.sql"
+STANDIN="$ROOT/stubs/SqlServer/bin/Release/net10.0/SqlServer.dll"
+
+wait_port() { # port, seconds
+  for _ in $(seq 1 $(( $2 * 5 ))); do
+    (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
+    sleep 0.2
+  done
+  echo "nothing listens on port $1" >&2; return 1
+}
+
+start_postgres() {
+  mkdir -p /tmp/lobbycentral-pg
+  chown postgres: /tmp/lobbycentral-pg
+  if [ ! -f "$PGDATA_LC/PG_VERSION" ]; then
+    runuser -u postgres -- "$PGBIN/initdb" -D "$PGDATA_LC" -U postgres --auth=trust -E UTF8 --locale=C.UTF-8 >/dev/null
+  fi
+  runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PGDATA_LC" -l /tmp/lobbycentral-pg/postgres.log -w \
+    -o "-c listen_addresses=127.0.0.1 -p $PGPORT_LC -k /tmp/lobbycentral-pg" start >/dev/null
+  "$PGBIN/psql" -h 127.0.0.1 -p "$PGPORT_LC" -U postgres -d postgres -q \
+    -c "DROP DATABASE IF EXISTS lobbycentral WITH (FORCE)" -c "CREATE DATABASE lobbycentral"
+}
+
+start_sqlserver() {
+  [ -f "$STANDIN" ] || dotnet build -c Release "$ROOT/stubs/SqlServer" >"$RUN/sqlserver-build.log"
+  local load=()
+  [ -f "$SCHEMA" ] && load=(--load "$SCHEMA")
+  nohup dotnet "$STANDIN" --port "$SQLPORT_LC" \
+    --pg "Host=127.0.0.1;Port=$PGPORT_LC;Username=postgres;Database=lobbycentral" "${load[@]}" \
+    >"$RUN/sqlserver.log" 2>&1 &
+  echo $! >"$RUN/sqlserver.pid"
+  wait_port "$SQLPORT_LC" 60 || { cat "$RUN/sqlserver.log" >&2; return 1; }
+}
+
+stop_pid() { # name
+  local f="$RUN/$1.pid"
+  [ -f "$f" ] || return 0
+  kill "$(cat "$f")" 2>/dev/null || true
+  rm -f "$f"
+}
+
+case "${1:-}" in
+  start)
+    mkdir -p "$RUN"
+    start_postgres
+    start_sqlserver
+    echo "services started (PostgreSQL on $PGPORT_LC, SQL Server stand-in on $SQLPORT_LC)"
+    ;;
+  stop)
+    stop_pid sqlserver
+    if [ -f "$PGDATA_LC/postmaster.pid" ]; then
+      runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PGDATA_LC" -m fast -w stop >/dev/null || true
+    fi
+    echo "services stopped"
+    ;;
+  *)
+    echo "usage: $0 start|stop" >&2; exit 2
+    ;;
+esac
