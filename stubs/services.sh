@@ -3,6 +3,7 @@
 # a private PostgreSQL 15 cluster and the SQL Server stand-in (stubs/SqlServer) in front of it.
 # Usage: stubs/services.sh start|stop
 # Ports: PGPORT_LC (default 55432), SQLPORT_LC (default 14330). PIDs and logs: /tmp/lobbycentral-run.
+# Also the message server of the FM.WebSync stand-in: stubs/msgserver.sh (MSGPORT_LC, default 18080).
 set -euo pipefail
 
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
@@ -57,9 +58,11 @@ case "${1:-}" in
     mkdir -p "$RUN"
     start_postgres
     start_sqlserver
+    "$ROOT/stubs/msgserver.sh" start
     echo "services started (PostgreSQL on $PGPORT_LC, SQL Server stand-in on $SQLPORT_LC)"
     ;;
   stop)
+    "$ROOT/stubs/msgserver.sh" stop
     stop_pid sqlserver
     if [ -f "$PGDATA_LC/postmaster.pid" ]; then
       runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PGDATA_LC" -m fast -w stop >/dev/null || true
