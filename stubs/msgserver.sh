@@ -2,12 +2,12 @@
 # Starts and stops the loopback message server of the FM.WebSync stand-in (stubs/FM.WebSync/Server),
 # which the broker subscribes to and publishes on in place of a WebSync server.
 # Usage: stubs/msgserver.sh start|stop
-# Port: MSGPORT_LC (default 18080; the broker's App.config names it). PID and log: /tmp/lobbycentral-run.
+# Port: MSGPORT_LC (default 18080; the broker's App.config names it). PID and log: LC_RUN_DIR (default /tmp/lobbycentral-run).
 set -euo pipefail
 
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 MSGPORT_LC="${MSGPORT_LC:-18080}"
-RUN=/tmp/lobbycentral-run
+RUN="${LC_RUN_DIR:-/tmp/lobbycentral-run}"
 SERVER="$ROOT/stubs/FM.WebSync/Server/bin/Debug/net48/WebSyncServer.exe"
 
 stop() {

@@ -3,6 +3,7 @@
 # a private PostgreSQL 15 cluster and the SQL Server stand-in (stubs/SqlServer) in front of it.
 # Usage: stubs/services.sh start|stop
 # Ports: PGPORT_LC (default 55432), SQLPORT_LC (default 14330). PIDs and logs: /tmp/lobbycentral-run.
+# Dirs: LC_PG_DIR (default /tmp/lobbycentral-pg), LC_RUN_DIR (default /tmp/lobbycentral-run).
 # Also the message server of the FM.WebSync stand-in: stubs/msgserver.sh (MSGPORT_LC, default 18080).
 set -euo pipefail
 
@@ -10,8 +11,9 @@ ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 PGBIN="${PGBIN:-/usr/lib/postgresql/15/bin}"
 PGPORT_LC="${PGPORT_LC:-55432}"
 SQLPORT_LC="${SQLPORT_LC:-14330}"
-PGDATA_LC=/tmp/lobbycentral-pg/data
-RUN=/tmp/lobbycentral-run
+PGDIR_LC="${LC_PG_DIR:-/tmp/lobbycentral-pg}"
+PGDATA_LC="$PGDIR_LC/data"
+RUN="${LC_RUN_DIR:-/tmp/lobbycentral-run}"
 SCHEMA="$ROOT/002_GalsaRelLobbyCentralAppServerRem/Database/LobbyCentral.sql"
 STANDIN="$ROOT/stubs/SqlServer/bin/Release/net10.0/SqlServer.dll"
 
@@ -24,13 +26,13 @@ wait_port() { # port, seconds
 }
 
 start_postgres() {
-  mkdir -p /tmp/lobbycentral-pg
-  chown postgres: /tmp/lobbycentral-pg
+  mkdir -p "$PGDIR_LC"
+  chown postgres: "$PGDIR_LC"
   if [ ! -f "$PGDATA_LC/PG_VERSION" ]; then
     runuser -u postgres -- "$PGBIN/initdb" -D "$PGDATA_LC" -U postgres --auth=trust -E UTF8 --locale=C.UTF-8 >/dev/null
   fi
-  runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PGDATA_LC" -l /tmp/lobbycentral-pg/postgres.log -w \
-    -o "-c listen_addresses=127.0.0.1 -p $PGPORT_LC -k /tmp/lobbycentral-pg" start >/dev/null
+  runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PGDATA_LC" -l "$PGDIR_LC/postgres.log" -w \
+    -o "-c listen_addresses=127.0.0.1 -p $PGPORT_LC -k $PGDIR_LC" start >/dev/null
   "$PGBIN/psql" -h 127.0.0.1 -p "$PGPORT_LC" -U postgres -d postgres -q \
     -c "DROP DATABASE IF EXISTS lobbycentral WITH (FORCE)" -c "CREATE DATABASE lobbycentral"
 }
