@@ -53,7 +53,11 @@ sealed class Session : IContext, IDisposable
         }
         catch (SqlError e) { Fail(w, e.Number, e.Message); }
         catch (PostgresException e) { Fail(w, ErrorNumber(e), e.MessageText); }
-        catch (NpgsqlException e) { Fail(w, 50000, e.Message); }
+        catch (Exception e) when (e is not IOException)
+        {
+            Console.Error.WriteLine("statement failed: " + e);
+            Fail(w, 50000, e.Message);
+        }
         return false;
     }
 

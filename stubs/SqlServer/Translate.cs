@@ -430,7 +430,7 @@ static class Translator
                 if (toTime)
                 {
                     // SQL Server reads '' as 1900-01-01, a time alone as that time on 1900-01-01, and US-style dates.
-                    var us = CultureInfo.GetCultureInfo("en-US");
+                    var us = CultureInfo.InvariantCulture; // month first, AM/PM
                     if (s.Trim().Length == 0) return "'1900-01-01'";
                     if (DateTime.TryParseExact(s.Trim(), TimeFormats, us, DateTimeStyles.None, out var tm))
                         return "'1900-01-01 " + tm.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
