@@ -3,7 +3,9 @@
 # started before and stopped after. Last line: "N passed, N failed, N skipped".
 set -u
 cd "$(dirname "$0")"
-export MONO_IOMAP=all
+export MONO_IOMAP=all TZDIR="$PWD/stubs/zoneinfo"
+trap 'bash stubs/services.sh stop >/dev/null 2>&1' EXIT
+bash stubs/services.sh start || exit 1
 log=$(mktemp)
 dotnet test tests/LobbyCentral.Tests.csproj 2>&1 | tee "$log"
 code=${PIPESTATUS[0]}

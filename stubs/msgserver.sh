@@ -20,7 +20,7 @@ case "${1:-}" in
   start)
     mkdir -p "$RUN"
     stop
-    [ -f "$SERVER" ] || dotnet build "$ROOT/stubs/FM.WebSync/Server/WebSyncServer.csproj" >"$RUN/msgserver-build.log"
+    dotnet build "$ROOT/stubs/FM.WebSync/Server/WebSyncServer.csproj" >"$RUN/msgserver-build.log"
     nohup mono "$SERVER" "$MSGPORT_LC" >"$RUN/msgserver.log" 2>&1 &
     echo $! >"$RUN/msgserver.pid"
     for _ in $(seq 1 100); do

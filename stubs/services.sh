@@ -38,7 +38,7 @@ start_postgres() {
 }
 
 start_sqlserver() {
-  [ -f "$STANDIN" ] || dotnet build -c Release "$ROOT/stubs/SqlServer" >"$RUN/sqlserver-build.log"
+  dotnet build -c Release "$ROOT/stubs/SqlServer" >"$RUN/sqlserver-build.log"
   local load=()
   [ -f "$SCHEMA" ] && load=(--load "$SCHEMA")
   nohup dotnet "$STANDIN" --port "$SQLPORT_LC" \
