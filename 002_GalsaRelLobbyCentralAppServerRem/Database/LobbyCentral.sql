@@ -332,7 +332,7 @@ CREATE TABLE tblWSSession (
     loginDateTime datetime
 );
 
-CREATE TABLE tblSystem_Transaction (
+CREATE TABLE tblSystemTransaction (
     auditID int IDENTITY(1,1) PRIMARY KEY,
     tranDateTime datetime,
     activity nvarchar(max),
