@@ -33,7 +33,7 @@ start_postgres() {
   fi
   runuser -u postgres -- "$PGBIN/pg_ctl" -D "$PGDATA_LC" -l "$PGDIR_LC/postgres.log" -w \
     -o "-c listen_addresses=127.0.0.1 -p $PGPORT_LC -k $PGDIR_LC" start >/dev/null
-  "$PGBIN/psql" -h 127.0.0.1 -p "$PGPORT_LC" -U postgres -d postgres -q \
+  PGOPTIONS="-c client_min_messages=warning" "$PGBIN/psql" -h 127.0.0.1 -p "$PGPORT_LC" -U postgres -d postgres -q \
     -c "DROP DATABASE IF EXISTS lobbycentral WITH (FORCE)" -c "CREATE DATABASE lobbycentral"
 }
 
