@@ -39,11 +39,11 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 using (var client = new AmazonS3Client(key, secret, RegionEndpoint.USEast1))
                 {
-                    string bucket = $"{baseBucket}/{companyID}";
+                    string bucket = baseBucket;
                     var request = new GetObjectRequest
                     {
                         BucketName = bucket,
-                        Key = filename                        
+                        Key = $"{companyID}/{filename}"
                     };
 
                     using (GetObjectResponse response = client.GetObject(request))
@@ -85,12 +85,12 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 
                 using (var client = new AmazonS3Client(key, secret, RegionEndpoint.USEast1))
                 {
-                    string bucket = $"{baseBucket}/{companyID}";
+                    string bucket = baseBucket;
                     using (var ms = new MemoryStream(data))
                     {
                         using (var transfer = new Amazon.S3.Transfer.TransferUtility(client))
                         {
-                            transfer.Upload(ms, bucket, filename);
+                            transfer.Upload(ms, bucket, $"{companyID}/{filename}");
                         }
                     }
                     retVal = true;
@@ -112,10 +112,10 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 bool retVal = false;
                 using (var client = new AmazonS3Client(key, secret, RegionEndpoint.USEast1))
                 {
-                    string bucket = $"{baseBucket}/{companyID}";
+                    string bucket = baseBucket;
                     var request = new DeleteObjectRequest {
                         BucketName = bucket,
-                        Key = filename
+                        Key = $"{companyID}/{filename}"
                     };
 
                     DeleteObjectResponse response = client.DeleteObject(request);
