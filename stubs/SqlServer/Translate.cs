@@ -416,7 +416,7 @@ static class Translator
             case long l:
                 return toBool ? (l != 0 ? "true" : "false") : Num(l.ToString(CultureInfo.InvariantCulture));
             case double d:
-                return Num(d.ToString("R", CultureInfo.InvariantCulture));
+                return "(" + d.ToString("R", CultureInfo.InvariantCulture) + ")::float8";
             case decimal m:
                 return Num(m.ToString(CultureInfo.InvariantCulture));
             case DateTime dt:
