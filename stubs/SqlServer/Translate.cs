@@ -133,7 +133,7 @@ static class Translator
             {
                 insertCols = cols.Where(c => !c.Identity && !c.Generated).Select(c => c.Name).ToList();
                 var list = new List<Tok> { new(T.Op, "(") };
-                foreach (var c in insertCols) { if (list.Count > 1) list.Add(new Tok(T.Op, ",")); list.Add(new Tok(T.Word, c)); }
+                foreach (var c in insertCols) { if (list.Count > 1) list.Add(new Tok(T.Op, ",")); list.Add(new Tok(T.QId, c)); }
                 list.Add(new Tok(T.Op, ")"));
                 t.InsertRange(3, list);
             }
