@@ -774,7 +774,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         #endregion
         #region WriteCustomer
         /// <summary>
-        /// Any write through this overload sets status to Current, including updates of existing
+        /// Any write through this overload sets status to Active, including updates of existing
         /// customers.
         /// </summary>
         public Int32 WriteCustomer(CustomerDS customer)

@@ -512,7 +512,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 				int intstatusID=-1;
 				if(statusID.HasValue)
 				{
-					// Helping is treated as "no status filter", so it maps to -1 like a null
+					// All is treated as "no status filter", so it maps to -1 like a null
 					// status.
 					if(statusID.ToString() != RequestStatusType.All.ToString())
 						intstatusID = Convert.ToInt32(statusID);
@@ -564,7 +564,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 int istatus = -1;
                 if (statusID.HasValue)
                 {
-                    // As in GetActiveRequestsV2, Helping counts every status.
+                    // As in GetActiveRequestsV2, All counts every status.
                     if (statusID.ToString() != RequestStatusType.All.ToString())
                         istatus = Convert.ToInt32(statusID);
                 }
@@ -641,7 +641,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 				}
 
 				parms.Add("@queueID",queueID,DbType.Int32);
-				// With SELECT_ALL, passing Helping returns every status, because the query treats
+				// With SELECT_ALL, passing All returns every status, because the query treats
 				// that value as "any".
 				parms.Add("@statusID",(int)statusID,DbType.Int32);
 				parms.Add("@startDate",startDate.ToShortDateString(),DbType.Date);
@@ -674,8 +674,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 			{
 				ParamHash parms = new ParamHash();
 				int istatus=-1;
-				// The null defaults are -1, the query's "any" value.
-				int ilocation=-1;
+				// The null defaults are the query's "any" values: -1 for status, 0 for location.
+				int ilocation=0;
 				if(statusID.HasValue)
 				{
 					istatus = statusID.Value;
@@ -686,7 +686,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 				parms.Add("@status",istatus,DbType.Int32);
 				parms.Add("@startDate",startDate.ToShortDateString(),DbType.Date);
 				parms.Add("@endDate",endDate.ToShortDateString(),DbType.Date);
-				parms.Add("@locationID",locationID,DbType.Int32);
+				parms.Add("@locationID",ilocation,DbType.Int32);
 				return GetRows(parms,GET_REQUEST_SUMMARY).Tables[0].DefaultView;
 			}
 			catch(Exception ex)
@@ -821,7 +821,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         /// <returns>request ID for the write</returns>
         public int WriteRequest(ServiceRequestDS sr)
         {
-            // Writes with the View queue type, so the active queue is kept in step.
+            // Writes with the Lobby queue type, so the active queue is kept in step.
             return WriteRequest(sr, QueueType.Lobby);
         }
 
@@ -1485,7 +1485,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 				parms.Add("@locationID",locationID,DbType.Int32);
 				parms.Add("@startDate",startDate.ToShortDateString(),DbType.Date);
 				parms.Add("@endDate",endDate.ToShortDateString(),DbType.Date);
-				// Queue 0 means every queue. As in GetRequests, passing Helping returns every
+				// Queue 0 means every queue. As in GetRequests, passing All returns every
 				// status.
 				parms.Add("@queueID",0,DbType.Int32);
 				parms.Add("@statusID",(int)status,DbType.Int32);
