@@ -2,7 +2,7 @@
 -- appointment broker, plus the rows a fresh install needs. One table for every table the code's
 -- SQL names, with the columns, types and column order its statements imply (a positional
 -- INSERT ... VALUES fixes the order after the IDENTITY key). Plain subset only: CREATE TABLE,
--- IDENTITY(1,1), PRIMARY KEY, NOT NULL, literal DEFAULTs, one computed column; no GO.
+-- IDENTITY(1,1), PRIMARY KEY, NOT NULL, literal DEFAULTs and one of today's date, one computed column; no GO.
 
 CREATE TABLE tblUser (
     userID int IDENTITY(1,1) PRIMARY KEY,
@@ -174,7 +174,8 @@ CREATE TABLE tblRequest_Queue (
     userID int,
     timeSeen datetime,
     notifySMS bit,
-    dateCreated datetime
+    -- The day the row was queued: no INSERT names it; RLMQueue.GetQueuesWithCount compares it with a date.
+    dateCreated datetime DEFAULT (CONVERT(date, GETDATE()))
 );
 
 CREATE TABLE tblRequest_Service (
