@@ -369,14 +369,14 @@ namespace ApptBrokerService {
                         // close. A queue whose name is empty is never closed here either.
                         if (!String.IsNullOrEmpty(compareQueueName)) {
                             // Closes the previous queue. The service object just made for this row
-                            // is used as the "Other Service" entry, and a new one is not created
-                            // for the current row's real service. So, of the rows that start a new
-                            // queue, only the first gets its real service filled in.
+                            // becomes its "Other Service" entry, so the current row's real service
+                            // gets a new one.
                             service.ServiceID = -1;
                             service.ServiceName = "Other Service";
                             service.ServiceStatus = 1;
                             queue.Services.Add(service);
                             queues.Add(queue);
+                            service = new LCService();
                         }
 
                         queue = new LCQueue();
