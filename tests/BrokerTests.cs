@@ -259,12 +259,13 @@ namespace LobbyCentral.Tests
         }
 
         [Fact]
-        public void WriteAppointmentPendingFindsTheCustomerAndSendsNoAlert()
+        public void WriteAppointmentPendingFindsTheCustomerByExactNameAndSendsNoAlert()
         {
             int locationID = Location(Unique("Loc"), 1);
             int queueID = Queue(locationID, "Q");
             string last = Unique("Doe");
             int customerID = new RCustomer().WriteCustomer(new CustomerDS { FirstName = "Jane", LastName = last });
+            new RCustomer().WriteCustomer(new CustomerDS { FirstName = "Jane", LastName = last + "son" });
             string client = Message("connect", "");
             string channel = "channel=%2Flocation" + locationID;
             Message("subscribe", "client=" + client + "&" + channel);

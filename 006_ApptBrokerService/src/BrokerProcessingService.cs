@@ -570,10 +570,10 @@ namespace ApptBrokerService {
                     PrimaryConnect = DBFactory.ConnectionString
                 };
 
-                // A match is by first and last name among active customers only. Zero matches or
+                // A match is by exact first and last name among active customers only. Zero matches or
                 // more than one both create a new customer, so two people with the same name
                 // always get a new record.
-                DataView dataView = rcustomer.FindCustomers(appointment.FirstName, appointment.LastName, "", "", CustomerStatus.Active).Tables[0].DefaultView;
+                DataView dataView = rcustomer.FindCustomers(appointment.FirstName, appointment.LastName, "", "", CustomerStatus.Active, "", true).Tables[0].DefaultView;
                 if (dataView.Count == 1) {
                     customerID = Convert.ToInt32(dataView[0]["customerID"]);
                 }
