@@ -10,8 +10,6 @@ namespace LobbyCentral.Tests
 {
     public class AuditTests : DbTest
     {
-        private static readonly Random Rnd = new Random();
-
         /// <summary>A day no other test writes audit rows on.</summary>
         private static DateTime Day()
         {

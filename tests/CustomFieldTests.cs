@@ -9,8 +9,6 @@ namespace LobbyCentral.Tests
 {
     public class CustomFieldTests : DbTest
     {
-        private static readonly Random Rnd = new Random();
-
         /// <summary>Writes a field and finds its new ID in the screen's list, as a client does.</summary>
         private static int NewField(RCustomField cf, string name, ScreenTypeID screen)
         {

@@ -15,6 +15,9 @@ namespace LobbyCentral.Tests
         public static readonly string Connection = Environment.GetEnvironmentVariable("LC_CONNECTION")
             ?? "Data Source=127.0.0.1,14330;trusted_connection=false;database=lobbycentral;UID=sa;PWD=sa";
 
+        /// <summary>For IDs and days that other test runs are unlikely to have used.</summary>
+        protected static readonly Random Rnd = new Random();
+
         protected DbTest()
         {
             DBFactory.ConnectionString = Connection;

@@ -13,8 +13,6 @@ namespace LobbyCentral.Tests
     /// <summary>The objects that keep their records as JSON in tblLUT.</summary>
     public class LookupItemTests : DbTest
     {
-        private static readonly Random Rnd = new Random();
-
         [Fact]
         public void BadgeWriteReadListDelete()
         {

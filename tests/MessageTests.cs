@@ -13,8 +13,6 @@ namespace LobbyCentral.Tests
     /// <summary>Staff chat (FSMessage) and the message log (RMessage), both on tblMessage.</summary>
     public class MessageTests : DbTest
     {
-        private static readonly Random Rnd = new Random();
-
         [Fact]
         public void ChatWriteReadListConversations()
         {

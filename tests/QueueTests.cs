@@ -10,8 +10,6 @@ namespace LobbyCentral.Tests
 {
     public class QueueTests : DbTest
     {
-        private static readonly Random Rnd = new Random();
-
         /// <summary>An ID no row uses yet, for users and services that the queue tables only reference.</summary>
         internal static int UniqueID()
         {

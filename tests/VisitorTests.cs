@@ -9,8 +9,6 @@ namespace LobbyCentral.Tests
 {
     public class VisitorTests : DbTest
     {
-        private static readonly Random Rnd = new Random();
-
         private static VisitorDS Visit(int location, DateTime visitDate, DateTime scheduled)
         {
             var none = new DateTime(1900, 1, 1);
